@@ -122,7 +122,6 @@ namespace GTA
                 scripts.ForEach(script => script.RaiseKeyDown(key));
             }
             scripts.ForEach(script => script.RaiseTick());
-            Game.PressedKey = Keys.None;
         }
     }
 }
