@@ -806,7 +806,9 @@ namespace CocainBusiness
             // Check delivery
             if(isRunning == true)
             {
-                if(IsCoordNearDelivery(Game.Player.Character.Position))
+                // The product is handed over from a vehicle, which endDelivery takes the player
+                // out of; on foot the delivery waits.
+                if(IsCoordNearDelivery(Game.Player.Character.Position) && Game.Player.Character.CurrentVehicle != null)
                 {
                     endDelivery();
                 }
@@ -921,6 +923,12 @@ namespace CocainBusiness
         /// </summary>
         public void deliverDrugs()
         {
+            // A shift before the last delivery is done replaces its van and route blip.
+            if (isRunning)
+            {
+                speedo.Delete();
+                blip.Remove();
+            }
             isRunning = true;
             Vector3 spawnPos = new Vector3(128.03f, -1679.03f, 29.48f);
             drawMarkerSell = true;

@@ -241,7 +241,12 @@ namespace CocainBusiness.Tests
             Own("ib", "pu");
             var shift = new[] { Workstation, "press E", "press Enter", "enter" };
 
-            var output = Play(shift.Concat(new[] { DropOff, "status" }).ToArray());
+            var output = Play(Workstation, "press E", "press Enter", DropOff, "status");
+
+            Assert.Equal(0, Game.Player.Money);
+            Assert.Contains("route shown", output.Substring(output.LastIndexOf("cash ")));
+
+            output += Type(Entrance, "enter", DropOff, "status");
 
             Assert.Equal(Grams(output) * 70, Game.Player.Money);
             var after = output.Substring(output.LastIndexOf("cash "));
