@@ -104,7 +104,7 @@ namespace CocainBusiness
         public CocainBusiness()
         {
             // Load Config
-            config = ScriptSettings.Load("scripts\\CocainBusiness.ini");
+            config = ScriptSettings.Load(_saveFile);
             update1Price = config.GetValue<int>("SETTINGS", "Upgrade1", 50000); 
             update2Price = config.GetValue<int>("SETTINGS", "Upgrade2", 100000); 
             update3Price = config.GetValue<int>("SETTINGS", "Upgrade3", 150000); 
@@ -605,7 +605,7 @@ namespace CocainBusiness
         private void modTick(object sender, EventArgs e)
         {
             // Update Config
-            config = ScriptSettings.Load("scripts\\CocainBusiness.ini");
+            config = ScriptSettings.Load(_saveFile);
             update1Price = config.GetValue<int>("SETTINGS", "Upgrade1", 50000);
             update2Price = config.GetValue<int>("SETTINGS", "Upgrade2", 100000);
             update3Price = config.GetValue<int>("SETTINGS", "Upgrade3", 150000);
