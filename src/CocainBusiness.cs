@@ -651,7 +651,7 @@ namespace CocainBusiness
                 {
                     // The entry price shown here and charged below is the fixed 150000, not a
                     // value from SETTINGS.
-                    UI.ShowHelpMessage("~w~Buy this building with the basic equipment of a laboratory for " + "~r~" + "150.000$" + "" + " ~INPUT_CONTEXT~", 1, false);
+                    UI.ShowHelpMessage("~w~Buy this building with the basic equipment of a laboratory for " + "~r~" + "150.000$" + " ~INPUT_CONTEXT~", 1, false);
 
                     // Polled every frame while the player stands in the circle, rather than
                     // through the KeyDown event. The fade and wait below keep the handler busy
