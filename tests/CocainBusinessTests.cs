@@ -12,7 +12,7 @@ namespace CocainBusiness.Tests
     /// Each test lays out a game folder with the mod and a fresh copy of its ini file, starts the mod
     /// as the game stand-in's Main does, and types what a player types.
     /// </summary>
-    public class JobsTests
+    public class CocainBusinessTests
     {
         private const string Entrance = "goto 124.53 -1676.14 29.42";
         private const string Workstation = "goto 1087.31 -3194.33 -38.99";
@@ -21,7 +21,7 @@ namespace CocainBusiness.Tests
         private const string Outside = "player at 124.53 -1676.14 29.42";
         private readonly string ini;
 
-        public JobsTests()
+        public CocainBusinessTests()
         {
             var bin = AppDomain.CurrentDomain.BaseDirectory;
             var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
